@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PowerPointConverter4Quamefen {
+  internal class Queue<T> where T : IQueueItem {
+    /// <summary>
+    /// Each closed generic type gets its own shared instance.
+    /// </summary>
+    private static readonly Lazy<Queue<T>> lazy = new Lazy<Queue<T>>((Func<Queue<T>>) (() => new Queue<T>()));
+    private readonly List<T> _queue = new List<T>();
+
+    public static Queue<T> Instance => Queue<T>.lazy.Value;
+
+    public Queue() {
+    }
+
+    public int Count => this._queue.Count;
+
+    public bool IsEmpty => this._queue.Count == 0;
+
+    public void Clear() {
+      lock (this._queue)
+        this._queue.Clear();
+    }
+
+    /// <summary>
+    /// Null throws. The item is returned even when it was not in the list.
+    /// </summary>
+    public T Remove(T item) {
+      if ((object) item == null)
+        throw new ArgumentNullException(nameof (item));
+      lock (this._queue) {
+        if ((object) item != null)
+          this._queue.Remove(item);
+        return item;
+      }
+    }
+
+    public virtual bool Enqueue(T item) {
+      if ((object) item == null)
+        throw new ArgumentNullException(nameof (item));
+      lock (this._queue) {
+        // An item equal to an existing one is rejected and false is returned, which makes equality
+        // rules decide de-duplication.
+        if (((IEnumerable<T>) this._queue).FirstOrDefault<T>((Func<T, bool>) (v => v.Equals((IQueueItem) item))) != null)
+          return false;
+        this._queue.Add(item);
+        return true;
+      }
+    }
+
+    /// <summary>
+    /// Returns default when empty rather than throwing, so callers test for null.
+    /// </summary>
+    public virtual T Dequeue() {
+      lock (this._queue) {
+        if (!((IEnumerable<T>) this._queue).Any<T>())
+          return default (T);
+        T obj = ((IEnumerable<T>) this._queue).First<T>();
+        this._queue.RemoveAt(0);
+        return obj;
+      }
+    }
+  }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace PowerPointConverter4Quamefen {
+  public class SimpleLogger {
+    private const uint MinDaysOfKeepingLogs = (uint)1;
+    /// <summary>
+    /// The setting is raised to at least 1 so the Skip count below never goes negative; a setting
+    /// of 0 still keeps today's folder.
+    /// </summary>
+    private static readonly uint DaysOfKeepingLogs = Math.Max(Properties.Settings.Default.MaxDaysForKeepingLogs, SimpleLogger.MinDaysOfKeepingLogs);
+    private static SimpleLogger _instance;
+    private static readonly object _lock = new object();
+
+    public static SimpleLogger Instance {
+      get {
+        lock (SimpleLogger._lock) {
+          if (SimpleLogger._instance == null) {
+            // Log folders sit beside the executable, one per day, one file per run.
+            string path1 = Path.Combine(AppUtils.GetApplicationDirectory(), "log");
+            if (!Directory.Exists(path1))
+              Directory.CreateDirectory(path1);
+            DateTime now = DateTime.Now;
+            string str = Path.Combine(path1, now.ToString("yyyyMMdd"));
+            string path2;
+            path2 = now.ToString("yyyyMMdd_HHmmss");
+            if (!Directory.Exists(str))
+              Directory.CreateDirectory(str);
+            // Today's folder is left out, so the newest DaysOfKeepingLogs - 1 older folders are
+            // kept. With 7 days, today plus six older folders survive and the rest are deleted.
+            IEnumerable<string> strings = ((IEnumerable<string>) Directory.EnumerateDirectories(path1).Where<string>((Func<string, bool>) (d => d != str)).OrderByDescending<string, string>((Func<string, string>) (f => f))).Skip<string>((int) SimpleLogger.DaysOfKeepingLogs - 1);
+            // ToArray takes the full list before any directory is deleted. A failed delete is only
+            // traced, so logger creation carries on.
+            foreach (string path in ((IEnumerable<string>) strings).ToArray<string>())
+            {
+              try
+              {
+                GarreNix.FileUtils.DeleteDirectory(path);
+              }
+              catch (Exception ex)
+              {
+                System.Diagnostics.Trace.WriteLine((object) ex);
+              }
+            }
+            SimpleLogger._instance = new SimpleLogger(Path.Combine(str, path2 + ".log"));
+          }
+          return SimpleLogger._instance;
+        }
+      }
+    }
+
+    public string LogFilePath { get; private set; }
+
+    private const string TimeStampFormat = "[HH:mm:ss.fff] ";
+
+    private SimpleLogger(string logFilePath) => this.LogFilePath = logFilePath;
+
+    private StreamWriter OpenLogFileStreamWriter() => new StreamWriter(this.LogFilePath, true);
+
+    /// <summary>
+    /// The file is opened and closed on every call, under the same lock as creation, so concurrent
+    /// callers never interleave lines.
+    /// </summary>
+    public SimpleLogger Log(string text) {
+      lock (SimpleLogger._lock) {
+        using (StreamWriter writer = this.OpenLogFileStreamWriter()) {
+          writer.Write(DateTime.Now.ToString("[HH:mm:ss.fff] "));
+          writer.WriteLine(text);
+        }
+        return this;
+      }
+    }
+
+    public SimpleLogger Log(Exception e) => this.Log(string.Format("{0}", (object) e));
+  }
+}
