@@ -114,10 +114,9 @@ namespace GarreNix.PowerPoint
             var knownProcessIds = GetPowerPointProcessIds();
             try
             {
-                // Creates the application through its COM class id rather than the interop class
-                // constructor.
-                var t = Marshal.GetTypeFromCLSID(new Guid("91493441-5A91-11CF-8700-00AA0060263B"));
-                return (PptApp) Activator.CreateInstance(t);
+                // Creates the application through its registered name rather than the interop class
+                // constructor: COM activation on Windows, the class carrying that ProgId elsewhere.
+                return (PptApp) Microsoft.VisualBasic.Interaction.CreateObject("PowerPoint.Application");
             }
             finally
             {

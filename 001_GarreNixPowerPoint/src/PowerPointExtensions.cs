@@ -206,12 +206,12 @@ namespace GarreNix.PowerPoint
                         // 複数が同時に動くのと，前の時間が足りない場合に延長される
                         var addRv = dividableAnimations[dividableAnimations.Count - 1];
                         addRv.Effects.Add(effect);
-                        // Effects run together, so the step lasts as long as the longest one.
-                        // Example: step of 2 s, new effect of 3 s gives Duration 3 and slideTime
-                        // up by 1.
+                        // Effects run together, so the step grows by as much as this effect
+                        // outlasts the previous one. Example: step of 2 s, new effect of 3 s gives
+                        // Duration 3 and slideTime up by 1.
                         if (time > prevTime)
                         {
-                            addRv.Duration = time;
+                            addRv.Duration += time - prevTime;
                             // Assumes the last step is the most recent, so slideTime only grows by
                             // the extra length.
                             slideTime += time - prevTime;
@@ -299,10 +299,20 @@ namespace GarreNix.PowerPoint
             return self;
         }
 
+        /// <summary>
+        /// Copies the notes text, the body placeholder that GetNotes reads.
+        /// </summary>
         public static SlideRange CopyFrom(this SlideRange self, SlideRange other)
         {
+            var body = self.Shapes.ToEnumerable().FirstOrDefault(IsNotesBody);
+            if (body != null)
+                body.TextFrame.TextRange.Text = other.Shapes.ToEnumerable().FirstOrDefault(IsNotesBody)?.TextFrame.TextRange.Text ?? "";
             return self;
         }
+
+        private static bool IsNotesBody(Shape shape)
+            => shape.Type == MOffice.MsoShapeType.msoPlaceholder &&
+               shape.PlaceholderFormat.Type == PpPlaceholderType.ppPlaceholderBody;
 
         /// <summary>
         /// Copies slide properties, notes, shapes and transition from other onto self. Background

@@ -11,7 +11,7 @@ using Microsoft.Office.Core;
 namespace GarreNix.PowerPoint
 {
     /// <summary>
-    /// Owns one opened deck; disposal closes it and releases the COM object.
+    /// Owns one opened deck; disposal closes it and releases the COM object, if it is one.
     /// </summary>
     public class Presentation : IDisposable
     {
@@ -50,7 +50,7 @@ namespace GarreNix.PowerPoint
             if (Raw != null)
             {
                 Raw.Close();
-                Marshal.FinalReleaseComObject(Raw);
+                if (Marshal.IsComObject(Raw)) Marshal.FinalReleaseComObject(Raw);
                 Raw = null;
                 GC.Collect();
             }

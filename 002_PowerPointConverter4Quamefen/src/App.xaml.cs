@@ -26,6 +26,7 @@ namespace PowerPointConverter4Quamefen {
     [DebuggerNonUserCode]
     [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
     public static void Main() {
+      AppOptions.Instance.Reset(Environment.GetCommandLineArgs());
       App app = new App();
       app.InitializeComponent();
       app.Run();

@@ -45,8 +45,8 @@ namespace PowerPointConverter4Quamefen {
         // is called from there.
         Progress<int> progress = new Progress<int>((System.Action<int>) (v => this.UpdateProgress(new ProgressInfo {
           Status = progressStatus,
-          Current = (long) v,
-          Maximum = (long) 100
+          Current = v,
+          Maximum = 100
         })));
         ApiAuthInfo authInfo = ApiAuthInfoStorage.Instance.AuthInfo;
         using (ApiClient api = new ApiClient(authInfo)) {
