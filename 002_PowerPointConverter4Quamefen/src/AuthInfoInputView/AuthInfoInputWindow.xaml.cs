@@ -8,11 +8,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 
 namespace PowerPointConverter4Quamefen {
-  public class AuthInfoInputWindow : Window, IComponentConnector {
-    internal TextBox AccountBox;
-    internal PasswordBox PasswordBox;
-    private bool _contentLoaded;
-
+  public partial class AuthInfoInputWindow : Window, IComponentConnector {
     public AuthInfoInputWindowViewModel ViewModel { get; } = new AuthInfoInputWindowViewModel();
 
     public AuthInfoInputWindow(Window owner) {
@@ -24,6 +20,8 @@ namespace PowerPointConverter4Quamefen {
           return;
         this.Close();
       });
+      // A PasswordBox can't be bound, so its password is copied as it changes.
+      this.PasswordBox.PasswordChanged += (RoutedEventHandler) ((s, e) => this.ViewModel.Password.Value = this.PasswordBox.Password);
       this.ViewModel.CancelCommand.Subscribe<object>((Action<object>) (_ => this.Close()));
       this.ViewModel.OkCommand.Subscribe<object>((Action<object>) (_ => {
         ApiAuthInfoStorage.UpdateMode updateMode = this.ViewModel.IsRememberPassword.Value ? ApiAuthInfoStorage.UpdateMode.SaveAccountAndPassword : ApiAuthInfoStorage.UpdateMode.SaveAccountOnly;
@@ -39,32 +37,6 @@ namespace PowerPointConverter4Quamefen {
         else
           this.PasswordBox.Focus();
       });
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent() {
-      if (this._contentLoaded)
-        return;
-      this._contentLoaded = true;
-      Application.LoadComponent((object) this, new System.Uri("/pp2pp;component/authinfoinputview/authinfoinputwindow.xaml", UriKind.Relative));
-    }
-
-    [EditorBrowsable(EditorBrowsableState.Never)]
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    void IComponentConnector.Connect(int connectionId, object target) {
-      switch (connectionId) {
-        case 1:
-          this.AccountBox = (TextBox) target;
-          break;
-        case 2:
-          this.PasswordBox = (PasswordBox) target;
-          break;
-        default:
-          this._contentLoaded = true;
-          break;
-      }
     }
   }
 }
