@@ -46,6 +46,37 @@ namespace Tests
         }
 
         [Fact]
+        public async Task ACompletedProcessStaysAsItEnded()
+        {
+            var deck = Path.Combine(_folder.FullName, "talk.pptx");
+            File.Copy(PowerPointLibraryTests.Deck, deck);
+            using (var process = new PowerPointProcess(deck, _english))
+            {
+                await process.RunAsync();
+                var completed = false;
+                process.IsCompletedReactive.Subscribe(o => completed = o);
+                Assert.True(completed);
+                process.SetFaulted(new Exception());
+                Assert.True(process.IsSucceeded);
+                Assert.Null(process.Exception);
+            }
+        }
+
+        [Fact]
+        public async Task DisposingCancelsARunningProcess()
+        {
+            var deck = Path.Combine(_folder.FullName, "talk.pptx");
+            File.Copy(PowerPointLibraryTests.Deck, deck);
+            var process = new PowerPointProcess(deck, _english);
+            var run = process.RunAsync();
+            process.Dispose();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => run);
+            Assert.True(process.IsCompleted && process.IsCanceled);
+            Assert.False(process.IsSucceeded);
+            Assert.False(File.Exists(Path.ChangeExtension(deck, "quamefen.zip")));
+        }
+
+        [Fact]
         public async Task ADeckThatCannotBeOpenedLeavesTheProcessFaulted()
         {
             var deck = Path.Combine(_folder.FullName, "broken.pptx");

@@ -51,10 +51,9 @@ namespace PowerPointConverter4Quamefen
         protected void SetCompleted()
         {
             IsCompleted = true;
-            // The subject completes after publishing true, so SetCompleted can take effect only
-            // once.
+            // The subject stays open, since a completed source makes the property answer late
+            // subscribers with completion alone; DistinctUntilChanged publishes true only once.
             _isCompletedSubject.OnNext(true);
-            _isCompletedSubject.OnCompleted();
         }
 
         ~ProcessBase()
