@@ -13,7 +13,6 @@ namespace Microsoft.Office.Core
 
     public enum MsoShapeType
     {
-        msoShapeTypeMixed = -2,
         msoAutoShape = 1,
         msoChart,
         msoGroup,
@@ -51,7 +50,6 @@ namespace Microsoft.Office.Interop.PowerPoint
     {
         ppMediaTaskStatusNone,
         ppMediaTaskStatusInProgress,
-        ppMediaTaskStatusQueued,
         ppMediaTaskStatusDone,
         ppMediaTaskStatusFailed,
     }
