@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -42,10 +43,26 @@ namespace Tests
             _presentation.Dispose();
             Assert.Null(_presentation.Raw);
             Assert.Empty(presentations.Cast<object>());
-            _app.OpenAsReadonly(Deck);
+            var left = _app.OpenAsReadonly(Deck);
+            // A PowerPoint the user had open already can't be told from ours, so it is left alone.
+            var running = StartProcessNamedPowerPoint();
             _app.Dispose();
+            Assert.False(running.HasExited);
+            running.Kill();
             Assert.Null(_app.Application);
             Assert.Empty(presentations.Cast<object>());
+            // Its deck was closed with the application.
+            left.Dispose();
+        }
+
+        private static Process StartProcessNamedPowerPoint()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "POWERPNT");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy("/bin/sleep", path);
+            var process = Process.Start(path, "60");
+            Directory.Delete(Path.GetDirectoryName(path), true);
+            return process;
         }
 
         [Fact]
@@ -126,6 +143,8 @@ namespace Tests
             try
             {
                 _presentation.Raw.CreateWmvFile(path, 5);
+                var status = _presentation.Raw.CreateVideoStatus;
+                Assert.Equal(PpMediaTaskStatus.ppMediaTaskStatusDone, status);
                 Assert.True(File.Exists(path));
             }
             finally

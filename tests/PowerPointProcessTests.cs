@@ -60,6 +60,14 @@ namespace Tests
                 Assert.True(process.IsSucceeded);
                 Assert.Null(process.Exception);
             }
+            // A process faulted before it ran completes as well.
+            using (var process = new PowerPointProcess(deck, _english))
+            {
+                var completed = false;
+                process.IsCompletedReactive.Subscribe(o => completed = o);
+                process.SetFaulted(new Exception());
+                Assert.True(completed && process.IsFaulted);
+            }
         }
 
         [Fact]

@@ -91,9 +91,9 @@ namespace GarreNix.PowerPoint
                 // process is killed and waited on.
                 GC.Collect();
 
-                // When the pid could not be identified it is zero, and the kill then targets every
-                // process with the application's name, not only this one.
-                if (_needsTryingToKillProcessWhenDisposing)
+                // When the pid could not be identified it is zero, and nothing is killed: the
+                // process may be one the user had open already.
+                if (_needsTryingToKillProcessWhenDisposing && _appPid != UnknownPid)
                 {
                     KillPowerPointProcess(_appPid);
                 }

@@ -67,13 +67,15 @@ namespace GarreNix.PowerPoint
             int quality = DefaultWmvQuality,
             Func<bool> hasCancelRequest = null)
         {
-            // CreateVideo only starts rendering; the loop below polls status until it leaves the
-            // in-progress state.
+            // CreateVideo only queues rendering; the loop below polls status until it leaves the
+            // queued and in-progress states.
             pres.CreateVideo(wmvPath, useTimingsAndNarrations, defaultSlideDuration, vertResolution, framesPerSecond,
                 quality);
             if (hasCancelRequest == null) hasCancelRequest = () => false;
 
-            while (pres.CreateVideoStatus == PpMediaTaskStatus.ppMediaTaskStatusInProgress)
+            // Queued is read first: a job leaving it between the two reads is then in progress.
+            while (pres.CreateVideoStatus == PpMediaTaskStatus.ppMediaTaskStatusQueued
+                   || pres.CreateVideoStatus == PpMediaTaskStatus.ppMediaTaskStatusInProgress)
             {
                 // Sleeps DefaultWmvQuality milliseconds, that is 100 ms per poll.
                 Thread.Sleep(DefaultWmvQuality);

@@ -49,7 +49,16 @@ namespace GarreNix.PowerPoint
         {
             if (Raw != null)
             {
-                Raw.Close();
+                // Close throws when the deck was already closed or its application has quit; from
+                // the finalizer thread that would end the process.
+                try
+                {
+                    Raw.Close();
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.WriteLine($"{ex}");
+                }
                 if (Marshal.IsComObject(Raw)) Marshal.FinalReleaseComObject(Raw);
                 Raw = null;
                 GC.Collect();

@@ -137,16 +137,25 @@ namespace PowerPointConverter4Quamefen
             var result = new TempFile();
             var resultFileInfo = result.FileInfo;
 
-            using (var tempDir = new TempDirectory())
+            try
             {
-                var tempDirInfo = tempDir.DirectoryInfo;
-                var slideInfos = GenerateFiles(pptFileInfo, tempDirInfo, progress, cancellationToken);
+                using (var tempDir = new TempDirectory())
+                {
+                    var tempDirInfo = tempDir.DirectoryInfo;
+                    var slideInfos = GenerateFiles(pptFileInfo, tempDirInfo, progress, cancellationToken);
 
-                var resultJsonPath = Path.Combine(tempDirInfo.FullName, ResultInfoFileName);
-                SaveResultAsJson(Path.GetFileNameWithoutExtension(pptFileInfo.FullName), presenLang, slideInfos, resultJsonPath);
+                    var resultJsonPath = Path.Combine(tempDirInfo.FullName, ResultInfoFileName);
+                    SaveResultAsJson(Path.GetFileNameWithoutExtension(pptFileInfo.FullName), presenLang, slideInfos, resultJsonPath);
 
-                if (resultFileInfo.Exists) resultFileInfo.Delete();
-                ZipFile.CreateFromDirectory(tempDirInfo.FullName, resultFileInfo.FullName, CompressionLevel.Optimal, true);
+                    if (resultFileInfo.Exists) resultFileInfo.Delete();
+                    ZipFile.CreateFromDirectory(tempDirInfo.FullName, resultFileInfo.FullName, CompressionLevel.Optimal, true);
+                }
+            }
+            catch
+            {
+                // A failed or cancelled conversion leaves no temporary zip behind.
+                result.Dispose();
+                throw;
             }
             return result;
         }

@@ -105,6 +105,7 @@ namespace PowerPointConverter4Quamefen
                 IsCompleted = true;
                 IsFaulted = true;
                 Exception = e;
+                _isCompletedSubject.OnNext(true);
             }
         }
 

@@ -44,9 +44,9 @@ namespace Microsoft.Office.Interop.PowerPoint
             return presentation;
         }
 
-        internal void Remove(Presentation presentation)
+        internal bool Remove(Presentation presentation)
         {
-            _opened.Remove(presentation);
+            return _opened.Remove(presentation);
         }
 
         internal void CloseAll()
@@ -89,9 +89,12 @@ namespace Microsoft.Office.Interop.PowerPoint
             }
         }
 
+        /// <summary>
+        /// A deck closed already, by itself or by quitting the application, no longer exists.
+        /// </summary>
         public void Close()
         {
-            _owner.Remove(this);
+            if (!_owner.Remove(this)) throw new COMException("The presentation has been closed.");
         }
 
         /// <summary>
@@ -116,17 +119,18 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         /// <summary>
-        /// Writes an empty placeholder video in the background; the status stays in progress until
-        /// it is written.
+        /// Queues the job and writes an empty placeholder video in the background; the status stays
+        /// queued, then in progress, until it is written.
         /// </summary>
         public void CreateVideo(string FileName, bool UseTimingsAndNarrations, int DefaultSlideDuration,
             int VertResolution, int FramesPerSecond, int Quality)
         {
-            CreateVideoStatus = PpMediaTaskStatus.ppMediaTaskStatusInProgress;
+            CreateVideoStatus = PpMediaTaskStatus.ppMediaTaskStatusQueued;
             Task.Run(() =>
             {
                 try
                 {
+                    CreateVideoStatus = PpMediaTaskStatus.ppMediaTaskStatusInProgress;
                     File.WriteAllBytes(FileName, new byte[0]);
                     CreateVideoStatus = PpMediaTaskStatus.ppMediaTaskStatusDone;
                 }

@@ -50,6 +50,7 @@ namespace Microsoft.Office.Interop.PowerPoint
     {
         ppMediaTaskStatusNone,
         ppMediaTaskStatusInProgress,
+        ppMediaTaskStatusQueued,
         ppMediaTaskStatusDone,
         ppMediaTaskStatusFailed,
     }

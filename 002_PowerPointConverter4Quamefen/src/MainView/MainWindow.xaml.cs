@@ -251,7 +251,9 @@ namespace PowerPointConverter4Quamefen
             var proc = new PowerPointProcess(pptFileInfo.FullName, presenLang);
 
             // プログレスバーの処理
-            proc.Progress.ObserveOn(_uiContext).Subscribe(progress =>
+            // Each subscription of a process ends when the process completes.
+            var completed = proc.IsCompletedReactive.Where(o => o);
+            proc.Progress.TakeUntil(completed).ObserveOn(_uiContext).Subscribe(progress =>
             {
                 if (progress != null)
                 {
@@ -268,7 +270,7 @@ namespace PowerPointConverter4Quamefen
             .AddTo(_converterDisposable);
 
             // 変換のキャンセル処理
-            ViewModel.CancelCommand.ObserveOn(_uiContext).Subscribe(_ =>
+            ViewModel.CancelCommand.TakeUntil(completed).ObserveOn(_uiContext).Subscribe(_ =>
             {
                 if (ConfirmYesNo("キャンセルしてもよろしいですか？") == MessageBoxResult.Yes)
                 {
@@ -312,8 +314,9 @@ namespace PowerPointConverter4Quamefen
         private UploadProcess CreateUploadingProcess(FileInfo zipFileInfo)
         {
             var proc = new UploadProcess(zipFileInfo);
+            var completed = proc.IsCompletedReactive.Where(o => o);
 
-            proc.Progress.ObserveOn(_uiContext).Subscribe(progress =>
+            proc.Progress.TakeUntil(completed).ObserveOn(_uiContext).Subscribe(progress =>
             {
                 if (progress != null)
                 {
@@ -327,7 +330,7 @@ namespace PowerPointConverter4Quamefen
             })
             .AddTo(_uploaderDisposable);
 
-            ViewModel.CancelUploadingCommand.ObserveOn(_uiContext).Subscribe(_ =>
+            ViewModel.CancelUploadingCommand.TakeUntil(completed).ObserveOn(_uiContext).Subscribe(_ =>
             {
                 if (ConfirmYesNo("アップロードをキャンセルしてもよろしいですか？") == MessageBoxResult.Yes)
                 {
@@ -457,6 +460,10 @@ namespace PowerPointConverter4Quamefen
                         EnqueueUploadRequest(currReqUnit.SetZipFile(currReqUnit.ConvertProcess.ResultFile), true);
                     }
                     _convertQueue.CanRunNext = true;
+                    if (!currReqUnit.ConvertProcess.IsSucceeded)
+                    {
+                        _convertQueue.RunNext();
+                    }
                 })
                 .AddTo(_converterDisposable);
             _convertQueue.CanRunNext = true;
@@ -528,9 +535,10 @@ namespace PowerPointConverter4Quamefen
                                         // is shown instead.
                                         try
                                         {
+                                            // Resumes on the UI thread, where the dialogs and the
+                                            // view model are used.
                                             var content = await hrfe.Response.Content
-                                                                            .ReadAsStringAsync()
-                                                                            .ConfigureAwait(false);
+                                                                            .ReadAsStringAsync();
                                             var resJson = JsonConvert.DeserializeObject<ApiClient.JsonResponse>(content);
                                             message = resJson.Message ?? "";
                                         }
@@ -736,7 +744,7 @@ namespace PowerPointConverter4Quamefen
                      .ForEach(path =>
                      {
                          // Windowsショートカット
-                         if (path.EndsWith(".lnk"))
+                         if (path.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase))
                          {
                              path = FileUtils.GetShortcutTargetFile(path);
                          }
