@@ -73,9 +73,9 @@ namespace GarreNix.PowerPoint
                 quality);
             if (hasCancelRequest == null) hasCancelRequest = () => false;
 
-            // Queued is read first: a job leaving it between the two reads is then in progress.
-            while (pres.CreateVideoStatus == PpMediaTaskStatus.ppMediaTaskStatusQueued
-                   || pres.CreateVideoStatus == PpMediaTaskStatus.ppMediaTaskStatusInProgress)
+            PpMediaTaskStatus status;
+            while ((status = pres.CreateVideoStatus) == PpMediaTaskStatus.ppMediaTaskStatusQueued
+                   || status == PpMediaTaskStatus.ppMediaTaskStatusInProgress)
             {
                 // Sleeps DefaultWmvQuality milliseconds, that is 100 ms per poll.
                 Thread.Sleep(DefaultWmvQuality);
