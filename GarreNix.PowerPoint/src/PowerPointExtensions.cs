@@ -73,12 +73,12 @@ namespace GarreNix.PowerPoint
                 quality);
             if (hasCancelRequest == null) hasCancelRequest = () => false;
 
+            const int pollingPeriod = 100;
             PpMediaTaskStatus status;
             while ((status = pres.CreateVideoStatus) == PpMediaTaskStatus.ppMediaTaskStatusQueued
                    || status == PpMediaTaskStatus.ppMediaTaskStatusInProgress)
             {
-                // Sleeps DefaultWmvQuality milliseconds, that is 100 ms per poll.
-                Thread.Sleep(DefaultWmvQuality);
+                Thread.Sleep(pollingPeriod);
                 // Cancelling only stops waiting; rendering already started is not aborted here.
                 if (hasCancelRequest()) break;
             }
@@ -128,16 +128,16 @@ namespace GarreNix.PowerPoint
         /// </summary>
         public static MOffice.MsoTriState Hide(this Slide slide)
         {
-            var a = slide.SlideShowTransition.Hidden;
+            var previousHidden = slide.SlideShowTransition.Hidden;
             slide.SlideShowTransition.Hidden = MOffice.MsoTriState.msoTrue;
-            return a;
+            return previousHidden;
         }
 
         public static MOffice.MsoTriState Show(this Slide slide)
         {
-            var a = slide.SlideShowTransition.Hidden;
+            var previousHidden = slide.SlideShowTransition.Hidden;
             slide.SlideShowTransition.Hidden = MOffice.MsoTriState.msoFalse;
-            return a;
+            return previousHidden;
         }
 
         /// <summary>
@@ -206,14 +206,14 @@ namespace GarreNix.PowerPoint
                             break;
                         }
                         // 複数が同時に動くのと，前の時間が足りない場合に延長される
-                        var addRv = dividableAnimations[dividableAnimations.Count - 1];
-                        addRv.Effects.Add(effect);
+                        var withPreviousStep = dividableAnimations[dividableAnimations.Count - 1];
+                        withPreviousStep.Effects.Add(effect);
                         // Effects run together, so the step grows by as much as this effect
                         // outlasts the previous one. Example: step of 2 s, new effect of 3 s gives
                         // Duration 3 and slideTime up by 1.
                         if (time > prevTime)
                         {
-                            addRv.Duration += time - prevTime;
+                            withPreviousStep.Duration += time - prevTime;
                             // Assumes the last step is the most recent, so slideTime only grows by
                             // the extra length.
                             slideTime += time - prevTime;
@@ -227,11 +227,11 @@ namespace GarreNix.PowerPoint
                             break;
                         }
                         // 前のアニメーションが動いた後に動く場合．それらは一つの動きとして扱う
-                        var addRv2 = dividableAnimations[dividableAnimations.Count - 1];
-                        addRv2.Effects.Add(effect);
+                        var afterPreviousStep = dividableAnimations[dividableAnimations.Count - 1];
+                        afterPreviousStep.Effects.Add(effect);
                         // Runs after the previous effect, so its time is appended. Example: step
                         // of 2 s plus 1.5 s gives Duration 3.5.
-                        addRv2.Duration += time;
+                        afterPreviousStep.Duration += time;
                         slideTime += time;
                         prevTime = time;
                         break;
