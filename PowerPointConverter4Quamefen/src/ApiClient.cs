@@ -25,7 +25,7 @@ namespace PowerPointConverter4Quamefen {
     }
 
     public void Dispose() {
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
 
     public async Task<string> UploadFileAsync(
@@ -38,16 +38,16 @@ namespace PowerPointConverter4Quamefen {
         throw new ArgumentNullException(nameof (progress));
       // The relative path has no leading slash, so it is appended to the base URI's path only when
       // the base ends in "/".
-      Uri uri = new Uri(this.BaseUri, "presentation/import/powerpoint");
+      Uri uri = new Uri(this.BaseUri, UploadRelativeUri);
       // A FileInfo value is sent as a file part and any other value as a string part.
       KeyValuePair<string, object>[] values = new KeyValuePair<string, object>[3] {
-        new KeyValuePair<string, object>("logonAccount", (object) this.AuthInfo.Account),
-        new KeyValuePair<string, object>("logonPassword", (object) this.AuthInfo.Password),
-        new KeyValuePair<string, object>("file", (object) fileInfo)
+        new KeyValuePair<string, object>("logonAccount", this.AuthInfo.Account),
+        new KeyValuePair<string, object>("logonPassword", this.AuthInfo.Password),
+        new KeyValuePair<string, object>("file", fileInfo)
       };
       // Task.Run moves the upload off the caller's thread. The lambda logs the failure and then
       // rethrows it, so the caller still observes the exception.
-      return await Task.Run<string>((Func<Task<string>>) (async () =>
+      return await Task.Run<string>(async () =>
       {
         SimpleLogger.Instance.Log("start uploading ...");
         try
@@ -55,17 +55,17 @@ namespace PowerPointConverter4Quamefen {
           // Cancellation is checked before the request starts, so an already-cancelled token never
           // opens a connection.
           cancellationToken.ThrowIfCancellationRequested();
-          HttpContent responseContent = await ApiClient.PostAsync(uri, (IEnumerable<KeyValuePair<string, object>>) values, progress, cancellationToken).ConfigureAwait(false);
-          string str = await responseContent.ReadAsStringAsync().ConfigureAwait(false);
-          SimpleLogger.Instance.Log(string.Format("response: {0}", (object) str));
-          return str;
+          HttpContent responseContent = await ApiClient.PostAsync(uri, values, progress, cancellationToken).ConfigureAwait(false);
+          string responseText = await responseContent.ReadAsStringAsync().ConfigureAwait(false);
+          SimpleLogger.Instance.Log(string.Format("response: {0}", responseText));
+          return responseText;
         }
         catch (Exception ex)
         {
-          SimpleLogger.Instance.Log(string.Format("exception: {0}", (object) ex.GetBaseException().Message));
+          SimpleLogger.Instance.Log(string.Format("exception: {0}", ex.GetBaseException().Message));
           throw;
         }
-      }), cancellationToken).ConfigureAwait(false);
+      }, cancellationToken).ConfigureAwait(false);
     }
 
     private static async Task<HttpContent> PostAsync(
@@ -73,15 +73,14 @@ namespace PowerPointConverter4Quamefen {
       IEnumerable<KeyValuePair<string, object>> values,
       IProgress<int> progress,
       CancellationToken cancellationToken) {
-      ProgressMessageHandler hander = new ProgressMessageHandler();
+      ProgressMessageHandler handler = new ProgressMessageHandler();
       // The send-progress percentage reported here covers request bytes only, not the server's
       // processing or its response.
-      hander.HttpSendProgress += (EventHandler<HttpProgressEventArgs>) ((s, e) => progress.Report(((System.ComponentModel.ProgressChangedEventArgs) e).ProgressPercentage));
-      using (HttpClient client = HttpClientFactory.Create(hander)) {
+      handler.HttpSendProgress += (s, e) => progress.Report(e.ProgressPercentage);
+      using (HttpClient client = HttpClientFactory.Create(handler)) {
         using (MultipartFormDataContent content = new MultipartFormDataContent()) {
-          foreach (KeyValuePair<string, object> keyValuePair in values)
+          foreach (KeyValuePair<string, object> value in values)
           {
-            KeyValuePair<string, object> value = keyValuePair;
             // The stream opened here is owned by the multipart content and is released when that
             // content is disposed.
             if (value.Value is FileInfo)
@@ -89,17 +88,17 @@ namespace PowerPointConverter4Quamefen {
               FileInfo fileInfo = value.Value as FileInfo;
               // Part names are wrapped in quotes, and the file part always gets the fixed name
               // "quamefen.zip" whatever its name on disk.
-              content.Add((HttpContent) new StreamContent((Stream) fileInfo.OpenRead()), string.Format("\"{0}\"", (object) value.Key), "quamefen.zip");
+              content.Add(new StreamContent(fileInfo.OpenRead()), string.Format("\"{0}\"", value.Key), UploadingFileName);
             }
             else
-              content.Add((HttpContent) new StringContent(value.Value?.ToString()), string.Format("\"{0}\"", (object) value.Key));
+              content.Add(new StringContent(value.Value?.ToString()), string.Format("\"{0}\"", value.Key));
           }
-          HttpResponseMessage response = await client.PostAsync(uri, (HttpContent) content, cancellationToken);
+          HttpResponseMessage response = await client.PostAsync(uri, content, cancellationToken);
           // On a non-success status the body is logged before the exception is thrown, so the
           // server's message ends up in the log.
           if (!response.IsSuccessStatusCode) {
-            string str = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-            SimpleLogger.Instance.Log(string.Format("response: {0}", (object) str));
+            string responseText = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            SimpleLogger.Instance.Log(string.Format("response: {0}", responseText));
             throw new HttpRequestFailedException(response);
           }
           // The content is returned after the client is disposed, and the caller reads it
