@@ -8,8 +8,8 @@ namespace PowerPointConverter4Quamefen {
   public class ApiAuthInfoStorage {
     private readonly byte[] _entropy = new byte[2]
     {
-      (byte) 0,
-      (byte) 0
+      0,
+      0
     };
 
     public static ApiAuthInfoStorage Instance { get; } = new ApiAuthInfoStorage();
@@ -17,34 +17,34 @@ namespace PowerPointConverter4Quamefen {
     public ApiAuthInfo AuthInfo { get; private set; }
 
     private ApiAuthInfoStorage() {
-      string str1 = string.Empty;
-      string str2 = string.Empty;
-      bool flag1 = false;
-      bool flag2 = false;
+      string account = string.Empty;
+      string password = string.Empty;
+      bool needsSaving = false;
+      bool decryptionFailed = false;
       try {
         // An account setting that cannot be decrypted resets both stored values, and the password
         // is then not tried.
-        str1 = this.Decrypt(Settings.Default.LogonAccount);
+        account = this.Decrypt(Settings.Default.LogonAccount);
       } catch {
         Settings.Default.LogonAccount = string.Empty;
-        flag2 = true;
+        decryptionFailed = true;
       }
-      if (!flag2) {
+      if (!decryptionFailed) {
         try {
-          str2 = this.Decrypt(Settings.Default.LogonPassword);
+          password = this.Decrypt(Settings.Default.LogonPassword);
         } catch {
-          flag2 = true;
+          decryptionFailed = true;
         }
       }
       // A decryption failure clears the stored password and saves the settings, so the same
       // failure does not repeat on the next start.
-      if (flag2) {
+      if (decryptionFailed) {
         Settings.Default.LogonPassword = string.Empty;
-        flag1 = true;
+        needsSaving = true;
       }
-      if (flag1)
+      if (needsSaving)
         Settings.Default.Save();
-      this.AuthInfo = new ApiAuthInfo(str1, str2);
+      this.AuthInfo = new ApiAuthInfo(account, password);
     }
 
     /// <summary>
