@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace PowerPointConverter4Quamefen {
   public class SimpleLogger {
-    private const uint MinDaysOfKeepingLogs = (uint)1;
+    private const uint MinDaysOfKeepingLogs = 1;
     /// <summary>
     /// The setting is raised to at least 1 so the Skip count below never goes negative; a setting
     /// of 0 still keeps today's folder.
@@ -19,21 +19,20 @@ namespace PowerPointConverter4Quamefen {
         lock (SimpleLogger._lock) {
           if (SimpleLogger._instance == null) {
             // Log folders sit beside the executable, one per day, one file per run.
-            string path1 = Path.Combine(AppUtils.GetApplicationDirectory(), "log");
-            if (!Directory.Exists(path1))
-              Directory.CreateDirectory(path1);
+            string logDirectory = Path.Combine(AppUtils.GetApplicationDirectory(), "log");
+            if (!Directory.Exists(logDirectory))
+              Directory.CreateDirectory(logDirectory);
             DateTime now = DateTime.Now;
-            string str = Path.Combine(path1, now.ToString("yyyyMMdd"));
-            string path2;
-            path2 = now.ToString("yyyyMMdd_HHmmss");
-            if (!Directory.Exists(str))
-              Directory.CreateDirectory(str);
+            string todayDirectory = Path.Combine(logDirectory, now.ToString("yyyyMMdd"));
+            string logFileName = now.ToString("yyyyMMdd_HHmmss");
+            if (!Directory.Exists(todayDirectory))
+              Directory.CreateDirectory(todayDirectory);
             // Today's folder is left out, so the newest DaysOfKeepingLogs - 1 older folders are
             // kept. With 7 days, today plus six older folders survive and the rest are deleted.
-            IEnumerable<string> strings = ((IEnumerable<string>) Directory.EnumerateDirectories(path1).Where<string>((Func<string, bool>) (d => d != str)).OrderByDescending<string, string>((Func<string, string>) (f => f))).Skip<string>((int) SimpleLogger.DaysOfKeepingLogs - 1);
+            IEnumerable<string> expiredDirectories = Directory.EnumerateDirectories(logDirectory).Where(d => d != todayDirectory).OrderByDescending(f => f).Skip((int) SimpleLogger.DaysOfKeepingLogs - 1);
             // ToArray takes the full list before any directory is deleted. A failed delete is only
             // traced, so logger creation carries on.
-            foreach (string path in ((IEnumerable<string>) strings).ToArray<string>())
+            foreach (string path in expiredDirectories.ToArray())
             {
               try
               {
@@ -41,10 +40,10 @@ namespace PowerPointConverter4Quamefen {
               }
               catch (Exception ex)
               {
-                System.Diagnostics.Trace.WriteLine((object) ex);
+                System.Diagnostics.Trace.WriteLine(ex);
               }
             }
-            SimpleLogger._instance = new SimpleLogger(Path.Combine(str, path2 + ".log"));
+            SimpleLogger._instance = new SimpleLogger(Path.Combine(todayDirectory, logFileName + ".log"));
           }
           return SimpleLogger._instance;
         }
@@ -66,13 +65,13 @@ namespace PowerPointConverter4Quamefen {
     public SimpleLogger Log(string text) {
       lock (SimpleLogger._lock) {
         using (StreamWriter writer = this.OpenLogFileStreamWriter()) {
-          writer.Write(DateTime.Now.ToString("[HH:mm:ss.fff] "));
+          writer.Write(DateTime.Now.ToString(TimeStampFormat));
           writer.WriteLine(text);
         }
         return this;
       }
     }
 
-    public SimpleLogger Log(Exception e) => this.Log(string.Format("{0}", (object) e));
+    public SimpleLogger Log(Exception e) => this.Log(string.Format("{0}", e));
   }
 }
