@@ -19,7 +19,7 @@ namespace PowerPointConverter4Quamefen {
         return;
       this._contentLoaded = true;
       this.StartupUri = new System.Uri("MainView/MainWindow.xaml", UriKind.Relative);
-      Application.LoadComponent((object) this, new System.Uri("/pp2pp;component/app.xaml", UriKind.Relative));
+      Application.LoadComponent(this, new System.Uri("/pp2pp;component/app.xaml", UriKind.Relative));
     }
 
     [STAThread]

@@ -2,8 +2,6 @@ using System;
 
 namespace PowerPointConverter4Quamefen
 {
-    using System;
-
     public class AppOptions
     {
         public static AppOptions Instance { get; } = new AppOptions();

@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 
 namespace PowerPointConverter4Quamefen {
   public class AuthInfoInputWindowViewModel {
-    [Required(ErrorMessage = ("Required"))]
+    [Required(ErrorMessage = "Required")]
     public ReactiveProperty<string> Account { get; } = new ReactiveProperty<string>("");
 
     [Required(ErrorMessage = "Required")]
@@ -20,11 +20,11 @@ namespace PowerPointConverter4Quamefen {
     public AuthInfoInputWindowViewModel() {
       // OK is enabled only while both fields are non-empty, and DistinctUntilChanged raises the
       // event only when that state flips.
-      IObservable<bool> canOk = this.Account.CombineLatest<string, string, bool>((IObservable<string>) this.Password, (Func<string, string, bool>) ((a, p) => {
+      IObservable<bool> canOk = this.Account.CombineLatest(this.Password, (a, p) => {
         if (!string.IsNullOrEmpty(a))
           return !string.IsNullOrEmpty(p);
         return false;
-      })).DistinctUntilChanged<bool>();
+      }).DistinctUntilChanged();
       this.OkCommand = new ReactiveCommand(canOk);
     }
   }

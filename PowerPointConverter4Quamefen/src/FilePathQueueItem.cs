@@ -30,8 +30,8 @@ namespace PowerPointConverter4Quamefen {
     /// including another FilePathQueueItem, is never equal.
     /// </summary>
     public bool Equals(IQueueItem obj) {
-      PowerPointProcess obj1 = obj as PowerPointProcess;
-      return !(obj1 == null) && this.FilePath.ToUpperInvariant() == obj1.FilePath.ToUpperInvariant();
+      PowerPointProcess process = obj as PowerPointProcess;
+      return !(process == null) && this.FilePath.ToUpperInvariant() == process.FilePath.ToUpperInvariant();
     }
   }
 }

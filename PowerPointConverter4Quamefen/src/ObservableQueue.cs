@@ -13,7 +13,7 @@ namespace PowerPointConverter4Quamefen {
 
     [Conditional("DEBUG")]
     public void SubscribeToSubject() {
-      this._subject.Finally<T>((Action) (() => {})).Subscribe<T>((Action<T>) (_ => {}), (Action<Exception>) (e => {}), (Action) (() => {}));
+      this._subject.Finally(() => {}).Subscribe(_ => {}, e => {}, () => {});
     }
 
     public void Dispose() {
@@ -36,13 +36,13 @@ namespace PowerPointConverter4Quamefen {
     public bool RunNext() {
       if (this._disposed || !this.CanRunNext)
         return false;
-      T obj = this.Dequeue();
-      if ((object) obj == null)
+      T item = this.Dequeue();
+      if (item == null)
         return false;
       // The item is disposed as soon as subscribers return, so observers must not keep it for
       // later use.
-      using (T obj1 = obj)
-        this._subject.OnNext(obj);
+      using (item)
+        this._subject.OnNext(item);
       return true;
     }
 

@@ -7,7 +7,7 @@ namespace PowerPointConverter4Quamefen {
     /// <summary>
     /// Each closed generic type gets its own shared instance.
     /// </summary>
-    private static readonly Lazy<Queue<T>> lazy = new Lazy<Queue<T>>((Func<Queue<T>>) (() => new Queue<T>()));
+    private static readonly Lazy<Queue<T>> lazy = new Lazy<Queue<T>>(() => new Queue<T>());
     private readonly List<T> _queue = new List<T>();
 
     public static Queue<T> Instance => Queue<T>.lazy.Value;
@@ -28,22 +28,22 @@ namespace PowerPointConverter4Quamefen {
     /// Null throws. The item is returned even when it was not in the list.
     /// </summary>
     public T Remove(T item) {
-      if ((object) item == null)
+      if (item == null)
         throw new ArgumentNullException(nameof (item));
       lock (this._queue) {
-        if ((object) item != null)
+        if (item != null)
           this._queue.Remove(item);
         return item;
       }
     }
 
     public virtual bool Enqueue(T item) {
-      if ((object) item == null)
+      if (item == null)
         throw new ArgumentNullException(nameof (item));
       lock (this._queue) {
         // An item equal to an existing one is rejected and false is returned, which makes equality
         // rules decide de-duplication.
-        if (((IEnumerable<T>) this._queue).FirstOrDefault<T>((Func<T, bool>) (v => v.Equals((IQueueItem) item))) != null)
+        if (this._queue.FirstOrDefault(v => v.Equals((IQueueItem) item)) != null)
           return false;
         this._queue.Add(item);
         return true;
@@ -55,9 +55,9 @@ namespace PowerPointConverter4Quamefen {
     /// </summary>
     public virtual T Dequeue() {
       lock (this._queue) {
-        if (!((IEnumerable<T>) this._queue).Any<T>())
+        if (!this._queue.Any())
           return default (T);
-        T obj = ((IEnumerable<T>) this._queue).First<T>();
+        T obj = this._queue.First();
         this._queue.RemoveAt(0);
         return obj;
       }

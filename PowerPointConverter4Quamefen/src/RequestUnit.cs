@@ -53,8 +53,8 @@ namespace PowerPointConverter4Quamefen {
     /// one never match, not even themselves.
     /// </summary>
     public bool Equals(IQueueItem obj) {
-      RequestUnit obj1 = obj as RequestUnit;
-      return obj1 != null && this.ConvertProcess != null && obj1.ConvertProcess != null && this.ConvertProcess.Equals(obj1.ConvertProcess);
+      RequestUnit other = obj as RequestUnit;
+      return other != null && this.ConvertProcess != null && other.ConvertProcess != null && this.ConvertProcess.Equals(other.ConvertProcess);
     }
   }
 }

@@ -43,14 +43,14 @@ namespace PowerPointConverter4Quamefen {
         });
         // Progress<int> posts to the context captured here, which is the UI thread when RunAsync
         // is called from there.
-        Progress<int> progress = new Progress<int>((System.Action<int>) (v => this.UpdateProgress(new ProgressInfo {
+        Progress<int> progress = new Progress<int>(v => this.UpdateProgress(new ProgressInfo {
           Status = progressStatus,
           Current = v,
           Maximum = 100
-        })));
+        }));
         ApiAuthInfo authInfo = ApiAuthInfoStorage.Instance.AuthInfo;
         using (ApiClient api = new ApiClient(authInfo)) {
-          Task<string> task = api.UploadFileAsync(this.FileInfo, (IProgress<int>) progress, this.CancellationToken);
+          Task<string> task = api.UploadFileAsync(this.FileInfo, progress, this.CancellationToken);
           try {
             this.Response = await task;
           } finally {
