@@ -28,14 +28,14 @@ namespace PowerPointConverter4Quamefen
         /// フルパスのファイル名
         /// </summary>
         public string FilePath { get; }
-        public PresentationLanguage PresentaionLanguage { get; }
+        public PresentationLanguage PresentationLanguage { get; }
         public FileInfo ResultFile { get; private set; }
 
         public PowerPointProcess(string path, PresentationLanguage presenLang)
         {
             if (path == null) throw new ArgumentNullException(nameof(path));
             FilePath = FileUtils.NormalizePath(path);
-            PresentaionLanguage = presenLang;
+            PresentationLanguage = presenLang;
         }
 
         public override bool Equals(IProcess<PowerPointProcess> obj)
@@ -55,7 +55,7 @@ namespace PowerPointConverter4Quamefen
                 var zipFileInfo = new FileInfo(Path.ChangeExtension(FilePath, ZipFileExtension));
                 UpdateProgress(null);
                 var progress = new Progress<ProgressInfo>(v => UpdateProgress(v));
-                var zipTask = CreateZipFileAsync(new FileInfo(FilePath), PresentaionLanguage, progress, CancellationToken);
+                var zipTask = CreateZipFileAsync(new FileInfo(FilePath), PresentationLanguage, progress, CancellationToken);
                 try
                 {
                     using (var tmpZip = await zipTask)
