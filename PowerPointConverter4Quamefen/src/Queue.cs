@@ -43,7 +43,7 @@ namespace PowerPointConverter4Quamefen {
       lock (this._queue) {
         // An item equal to an existing one is rejected and false is returned, which makes equality
         // rules decide de-duplication.
-        if (this._queue.FirstOrDefault(v => v.Equals((IQueueItem) item)) != null)
+        if (this._queue.FirstOrDefault(v => v.Equals(item)) != null)
           return false;
         this._queue.Add(item);
         return true;
@@ -57,9 +57,9 @@ namespace PowerPointConverter4Quamefen {
       lock (this._queue) {
         if (!this._queue.Any())
           return default (T);
-        T obj = this._queue.First();
+        T first = this._queue.First();
         this._queue.RemoveAt(0);
-        return obj;
+        return first;
       }
     }
   }
